@@ -54,11 +54,11 @@ namespace BepInEx.Logging
 {
     public class ManualLogSource
     {
-        public ManualLogSource(string sourceName) => SourceName = sourceName;
+        private readonly string _sourceName;
 
-        public string SourceName { get; }
+        public ManualLogSource(string sourceName) => _sourceName = sourceName;
 
-        public void LogInfo(object data) => Console.WriteLine($"[Info   :{SourceName}] {data}");
-        public void LogWarning(object data) => Console.WriteLine($"[Warning:{SourceName}] {data}");
+        public void LogInfo(object data) => Console.WriteLine($"[Info   :{_sourceName}] {data}");
+        public void LogWarning(object data) => Console.WriteLine($"[Warning:{_sourceName}] {data}");
     }
 }

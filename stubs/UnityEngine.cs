@@ -3,8 +3,7 @@ namespace UnityEngine
 {
     public enum HideFlags
     {
-        None = 0,
-        HideAndDontSave = 61
+        HideAndDontSave
     }
 
     public class Object
