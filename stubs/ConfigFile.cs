@@ -102,16 +102,16 @@ namespace BepInEx.Configuration
         public void Save()
         {
             var lines = new List<string>();
-            var entries = _entries.Select(e => (e.Definition.Section, e.Definition.Key, e.Description?.Description, e.Text))
-                .Concat(_unbound.Select(u => (u.Key.Section, u.Key.Key, (string)null, u.Value)));
+            var entries = _entries.Select(e => (e.Definition.Section, e.Definition.Key, Description: e.Description?.Description, Text: e.Text))
+                .Concat(_unbound.Select(u => (u.Key.Section, u.Key.Key, Description: (string)null, Text: u.Value)));
             foreach (var section in entries.GroupBy(e => e.Section))
             {
                 lines.Add($"[{section.Key}]");
                 foreach (var e in section)
                 {
                     lines.Add("");
-                    if (e.Item3 != null) lines.Add($"## {e.Item3}");
-                    lines.Add($"{e.Key} = {e.Item4}");
+                    if (e.Description != null) lines.Add($"## {e.Description}");
+                    lines.Add($"{e.Key} = {e.Text}");
                 }
                 lines.Add("");
             }
